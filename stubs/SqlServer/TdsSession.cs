@@ -262,7 +262,7 @@ namespace SqlServerStandIn
                     }
                     return true;
                 }
-                catch (Exception ex) when (ex is SqliteException || ex is FormatException || ex is NotSupportedException || ex is InvalidOperationException)
+                catch (Exception ex)
                 {
                     string l_Message = ex is SqliteException l_Sqlite ? l_Sqlite.Message.Replace("SQLite Error " + l_Sqlite.SqliteErrorCode + ": ", "") : ex.Message;
                     l_Writer.Error(50000, 16, l_Message);
@@ -378,15 +378,15 @@ namespace SqlServerStandIn
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 DataRow l_Row = l_Schema.Rows[i];
-                bool l_Expression = (bool)l_Row["IsExpression"];
+                bool l_Expression = Equals(l_Row["IsExpression"], true);
                 string l_Type = l_Expression && i < l_CastTypes.Count && l_CastTypes[i] != null ? l_CastTypes[i] : (string)l_Row["DataTypeName"];
                 l_Columns.Add(new ResultColumn
                 {
                     Name = reader.GetName(i),
                     Kind = Kind(l_Type),
                     BaseTable = l_Expression ? null : (string)l_Row["BaseTableName"],
-                    IsKey = !l_Expression && (bool)l_Row["IsKey"],
-                    IsIdentity = !l_Expression && (bool)l_Row["IsAutoIncrement"],
+                    IsKey = Equals(l_Row["IsKey"], true),
+                    IsIdentity = Equals(l_Row["IsAutoIncrement"], true),
                 });
             }
             l_Writer.ColumnMetadata(l_Columns);

@@ -66,7 +66,7 @@ namespace CalvaZa.Madl.Tests
         [Fact]
         public void PublishProfileIsSavedAndLoadedWithItsFields()
         {
-            MadlPublishProfile profile = new MadlPublishProfile { ServerID = 0, DatabaseCode = "P1", TempletID = 3, SortIndex = 2 };
+            MadlPublishProfile profile = new MadlPublishProfile { ServerID = StandIn.ServerId, DatabaseCode = "CAT1", TempletID = 3, SortIndex = 2 };
             profile.ExtreInfo[MadlPublishProfile.extreInfo_objFilePath_match] = "^(.*)$";
             profile.ExtreInfo[MadlPublishProfile.extreInfo_objFilePath_replacement] = new string('x', 5000) + "<&>";
             Assert.True(profile.Update());
@@ -76,9 +76,10 @@ namespace CalvaZa.Madl.Tests
             AddField(profile.ID, "Abstract", 1, 1);
             AddField(profile.ID, "Creator", 2, 1);
 
-            foreach (MadlPublishProfile loaded in new[] { new MadlPublishProfile(profile.ID), new MadlPublishProfile(0, "P1") })
+            foreach (MadlPublishProfile loaded in new[] { new MadlPublishProfile(profile.ID), new MadlPublishProfile(StandIn.ServerId, "CAT1") })
             {
-                Assert.Equal((profile.ID, 0, "P1", 3, 2), (loaded.ID, loaded.ServerID, loaded.DatabaseCode, loaded.TempletID, loaded.SortIndex));
+                Assert.Equal((profile.ID, StandIn.ServerId, "CAT1", 3, 2), (loaded.ID, loaded.ServerID, loaded.DatabaseCode, loaded.TempletID, loaded.SortIndex));
+                Assert.Equal(("DC_Title", "DC_Fulltext"), (loaded.TiteField, loaded.FulltextField));
                 Assert.Equal(profile.ExtreInfo, loaded.ExtreInfo);
                 Assert.Equal(new[] { "Title", "Subject" }, Titles(loaded.QueryFields));
                 Assert.Equal(new[] { "Abstract" }, Titles(loaded.SummerFields));
