@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (see Program.cs): not SQL Server, only what the library needs.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (see Program.cs): not SQL Server, only what the library needs.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -60,8 +61,10 @@ namespace SqlServerStandIn
                     l_Writer.Send(l_Stream, l_PacketSize);
                 }
             }
-            catch (IOException)
+            catch (Exception ex)
             {
+                // A request that the stand-in cannot read ends the connection, not the server.
+                if (!(ex is IOException)) Console.Error.WriteLine(ex);
             }
             finally
             {
@@ -190,10 +193,12 @@ namespace SqlServerStandIn
                 l_Values.Add(l_Value);
                 if (l_Values.Count > 2) l_Parameters[l_Name] = l_Value;
             }
-            Execute((string)l_Values[0], l_Parameters, 0xFF);
-            l_Writer.Byte(0x79);
-            l_Writer.Int(0);
-            l_Writer.Done(0xFE, 0, 0);
+            if (Execute((string)l_Values[0], l_Parameters, 0xFF))
+            {
+                l_Writer.Byte(0x79);
+                l_Writer.Int(0);
+                l_Writer.Done(0xFE, 0, 0);
+            }
         }
 
         /// <summary>
@@ -264,8 +269,7 @@ namespace SqlServerStandIn
                 }
                 catch (Exception ex)
                 {
-                    string l_Message = ex is SqliteException l_Sqlite ? l_Sqlite.Message.Replace("SQLite Error " + l_Sqlite.SqliteErrorCode + ": ", "") : ex.Message;
-                    l_Writer.Error(50000, 16, l_Message);
+                    l_Writer.Error(50000, 16, ex.Message);
                     l_Writer.Done(doneToken == 0xFF ? 0xFE : 0xFD, TdsWriter.DoneError, 0);
                     return false;
                 }

@@ -71,6 +71,7 @@ namespace CalvaZa.Madl.Tests
                 + "&nbsp;&nbsp;<a href='list.aspx?v=%3cb%3e%22x%22' target='_blank'>&lt;b&gt;&quot;x&quot;</a>", values.ValueLink);
 
             Assert.Null(new MadlMvField(StandIn.ServerId, "CAT1", 2, 3, "list.aspx?v=").ValueLink);
+            Assert.Null(new MadlMvField(StandIn.ServerId, "CAT1", 1, 9, "list.aspx?v=").ValueLink);
         }
     }
 }
