@@ -12,6 +12,9 @@ namespace SqlServerStandIn
     /// </summary>
     public static class Program
     {
+        /// <summary>
+        /// Listens until the process is ended.
+        /// </summary>
         public static void Main(string[] args)
         {
             if (args.Length != 4)

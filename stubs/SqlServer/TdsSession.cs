@@ -133,21 +133,21 @@ namespace SqlServerStandIn
                 return Encoding.Unicode.GetString(l_Bytes);
             }
             l_PacketSize = BitConverter.ToInt32(message, 8);
-            string l_User = Field(40), l_Database = Field(68);
-            if (l_Database == "") l_Database = "master";
+            string l_User = Field(40), l_Catalog = Field(68);
+            if (l_Catalog == "") l_Catalog = "master";
             if (l_User != l_Server.Login || Field(44, true) != l_Server.Password)
             {
                 l_Writer.Error(18456, 14, "Login failed for user '" + l_User + "'.");
             }
-            else if (!l_Server.DatabaseExists(l_Database))
+            else if (!l_Server.DatabaseExists(l_Catalog))
             {
-                l_Writer.Error(4060, 11, "Cannot open database \"" + l_Database + "\" requested by the login. The login failed.");
+                l_Writer.Error(4060, 11, "Cannot open database \"" + l_Catalog + "\" requested by the login. The login failed.");
             }
             else
             {
-                l_LoginDatabase = l_Database;
+                l_LoginDatabase = l_Catalog;
                 Reset();
-                l_Writer.LoginAck(l_Database, l_PacketSize);
+                l_Writer.LoginAck(l_Catalog, l_PacketSize);
                 return true;
             }
             l_Writer.Done(0xFD, TdsWriter.DoneError, 0);
