@@ -18,7 +18,6 @@ namespace SqlServerStandIn
     internal class TdsSession
     {
         const string TimeFormat = "yyyy-MM-dd HH:mm:ss.fff";
-        static readonly DateTime l_BaseDate = new DateTime(1900, 1, 1);
         readonly TdsServer l_Server;
         readonly TcpClient l_Client;
         readonly NetworkStream l_Stream;
@@ -217,7 +216,7 @@ namespace SqlServerStandIn
                 at += l_Length;
                 if (l_Length == 0) return null;
                 if (l_Type != 0x6F) return l_Type == 0x26 && l_Length == 4 ? (int)l_Number : l_Number;
-                DateTime l_Time = l_BaseDate.AddDays((int)l_Number).AddMilliseconds(Math.Round((uint)(l_Number >> 32) * 10 / 3.0));
+                DateTime l_Time = TdsWriter.BaseDate.AddDays((int)l_Number).AddMilliseconds(Math.Round((uint)(l_Number >> 32) * 10 / 3.0));
                 return l_Time.ToString(TimeFormat, CultureInfo.InvariantCulture);
             }
             bool l_Text = l_Type == 0xE7 || l_Type == 0xA7 || l_Type == 0xEF || l_Type == 0xAF;

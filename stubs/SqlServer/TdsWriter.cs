@@ -31,7 +31,8 @@ namespace SqlServerStandIn
     {
         public const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
         static readonly byte[] l_Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-        static readonly DateTime l_BaseDate = new DateTime(1900, 1, 1);
+        /// <summary>Day 0 of the TDS DATETIME type.</summary>
+        public static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
         readonly MemoryStream l_Buffer = new MemoryStream();
 
         public void Byte(int value) { l_Buffer.WriteByte((byte)value); }
@@ -152,7 +153,7 @@ namespace SqlServerStandIn
                     case ColumnKind.DateTime:
                         DateTime l_Time = (DateTime)l_Value;
                         Byte(8);
-                        Int((l_Time.Date - l_BaseDate).Days);
+                        Int((l_Time.Date - BaseDate).Days);
                         Int((int)Math.Round(l_Time.TimeOfDay.Ticks * 300.0 / TimeSpan.TicksPerSecond));
                         break;
                     default:
