@@ -157,7 +157,7 @@ namespace CalvaZa.Madl
 				if(pID>0)
 				{
 					string queryString="SELECT * FROM MADL_Acl WHERE ID="+pID;
-					SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(Globals.SiteInfo.dbConnection,CommandType.Text,queryString);
+					using SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(Globals.SiteInfo.dbConnection,CommandType.Text,queryString);
 					// If no row matches, the fields keep their defaults and ErrorInfo is set. ID
 					// stays 0, so a later Update inserts instead of editing.
 					if(sqlDataReader.Read())
@@ -213,7 +213,7 @@ namespace CalvaZa.Madl
 				string queryString="SELECT * FROM MADL_Acl WHERE ServerID="+pServerID
 					+" AND PrivilegeGroupID="+pPgID
 					+" AND DatabaseCode="+Common.StrHelper.sfGetSqlString(pDatabaseCode);
-				SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(Globals.SiteInfo.dbConnection,CommandType.Text,queryString);
+				using SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(Globals.SiteInfo.dbConnection,CommandType.Text,queryString);
 				// Only the first matching row is read, so duplicates of the same server, group and
 				// database triple are ignored.
 				if(sqlDataReader.Read())
@@ -265,7 +265,7 @@ namespace CalvaZa.Madl
 				}
 
 				string queryString="SELECT * FROM MADL_Acl WHERE ID="+l_ID;
-				SqlConnection myConnection = new SqlConnection(Globals.SiteInfo.dbConnection);
+				using SqlConnection myConnection = new SqlConnection(Globals.SiteInfo.dbConnection);
 				myConnection.Open();
 
 				SqlCommand myCommand = new SqlCommand(queryString);
@@ -396,9 +396,8 @@ namespace CalvaZa.Madl
 						break;
 				}
 
-                // A grant of 2 or more passes here. By the scale above, 2 is only "request
-                // download", so this threshold sits one step below online reading.
-                return (intRight > 1); //无授权，0=标识记录，1-请求下载，2-在线阅读，3-下载，
+                // A grant of 3 or more passes here: by the scale above, 3 adds online reading.
+                return (intRight > 2); //无授权，0=标识记录，1-请求下载，2-在线阅读，3-下载，
 			}
 			catch(System.Exception caught)
 			{
@@ -437,8 +436,8 @@ namespace CalvaZa.Madl
 						break;
 				}
 
-                // A grant of 3 or more passes, for example GK=3 allows download of public items.
-                return (intRight > 2);
+                // Only a grant of 4 passes, for example GK=4 allows download of public items.
+                return (intRight > 3);
 			}
 			catch(System.Exception caught)
 			{

@@ -68,11 +68,12 @@ namespace CalvaZa.Madl
             }
             set
             {
-                this.l_ClientIp = value;
+                // A part with no dot to cut at, such as an IPv6 address, gives "".
+                this.l_ClientIp = value ?? "";
                 this.l_ClientIp_C = this.l_ClientIp.Substring(
-                  0, this.l_ClientIp.LastIndexOf("."));
+                  0, Math.Max(0, this.l_ClientIp.LastIndexOf(".")));
                 this.l_ClientIp_B = this.l_ClientIp_C.Substring(
-                  0, this.l_ClientIp_C.LastIndexOf("."));
+                  0, Math.Max(0, this.l_ClientIp_C.LastIndexOf(".")));
             }
         }
         /// <summary>
@@ -135,7 +136,7 @@ namespace CalvaZa.Madl
                 {
                     String strSQL = "SELECT * FROM MADL_Log_Download WHERE ID="
                                   + Convert.ToString(pID);
-                    System.Data.SqlClient.SqlDataReader rd =
+                    using System.Data.SqlClient.SqlDataReader rd =
                       Common.SqlHelper.ExecuteReader(
                       Globals.SiteInfo.dbConnection,
                       System.Data.CommandType.Text, strSQL);
@@ -173,7 +174,7 @@ namespace CalvaZa.Madl
         {
             try
             {
-                System.Data.SqlClient.SqlConnection conn =
+                using System.Data.SqlClient.SqlConnection conn =
                 new System.Data.SqlClient.SqlConnection(
                 Globals.SiteInfo.dbConnection);
                 conn.Open();

@@ -62,11 +62,10 @@ namespace CalvaZa.Madl
 		{
 			get{return l_ClientIp;}
 			set{
-					// A value with no dot makes LastIndexOf return -1, and Substring then throws.
-					// Null also throws.
-					l_ClientIp=value;
-					l_ClientIp_C=l_ClientIp.Substring(0,l_ClientIp.LastIndexOf("."));
-					l_ClientIp_B=l_ClientIp_C.Substring(0,l_ClientIp_C.LastIndexOf("."));				   
+					// A part with no dot to cut at, such as an IPv6 address, gives "".
+					l_ClientIp=value ?? "";
+					l_ClientIp_C=l_ClientIp.Substring(0,Math.Max(0,l_ClientIp.LastIndexOf(".")));
+					l_ClientIp_B=l_ClientIp_C.Substring(0,Math.Max(0,l_ClientIp_C.LastIndexOf(".")));				   
 			   }
 		}
 
@@ -127,7 +126,7 @@ namespace CalvaZa.Madl
 				if(pID>0)
 				{
 					string queryString="SELECT * FROM MADL_Log_Query WHERE ID="+pID;
-					SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(Globals.SiteInfo.dbConnection,CommandType.Text,queryString);
+					using SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(Globals.SiteInfo.dbConnection,CommandType.Text,queryString);
 					if(sqlDataReader.Read())
 					{   				
 						l_ID=pID;
@@ -156,7 +155,7 @@ namespace CalvaZa.Madl
 		{
 			try
 			{
-				SqlConnection myConnection = new SqlConnection(Globals.SiteInfo.dbConnection);
+				using SqlConnection myConnection = new SqlConnection(Globals.SiteInfo.dbConnection);
 				myConnection.Open();				
 
 				// The condition 1<>1 returns no rows. It only loads the schema, so the command

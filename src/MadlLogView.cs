@@ -73,14 +73,13 @@ namespace CalvaZa.Madl
             }
             set
             {
-                // The value must contain at least two dots. LastIndexOf returns -1 otherwise,
-                // Substring then throws, and the derived parts are left as they were.
-                this.l_ClientIp = value;
+                // A part with no dot to cut at, such as an IPv6 address, gives "".
+                this.l_ClientIp = value ?? "";
                 this.l_ClientIp_C = this.l_ClientIp.Substring(
-                  0, this.l_ClientIp.LastIndexOf("."));
+                  0, Math.Max(0, this.l_ClientIp.LastIndexOf(".")));
                 // Cut the C part at its last dot to get the B part, e.g. "10.1.2" gives "10.1".
                 this.l_ClientIp_B = this.l_ClientIp_C.Substring(
-                  0, this.l_ClientIp_C.LastIndexOf("."));
+                  0, Math.Max(0, this.l_ClientIp_C.LastIndexOf(".")));
             }
         }
         /// <summary>
@@ -145,7 +144,7 @@ namespace CalvaZa.Madl
                 {
                     String strSQL = "SELECT * FROM MADL_Log_View WHERE ID="
                                   + Convert.ToString(pID);
-                    System.Data.SqlClient.SqlDataReader rd =
+                    using System.Data.SqlClient.SqlDataReader rd =
                       Common.SqlHelper.ExecuteReader(
                       Globals.SiteInfo.dbConnection,
                       System.Data.CommandType.Text, strSQL);
@@ -185,7 +184,7 @@ namespace CalvaZa.Madl
             // Returns false only when an exception was logged.
             try
             {
-                System.Data.SqlClient.SqlConnection conn =
+                using System.Data.SqlClient.SqlConnection conn =
                 new System.Data.SqlClient.SqlConnection(
                 Globals.SiteInfo.dbConnection);
                 conn.Open();

@@ -26,7 +26,7 @@ namespace CalvaZa.Madl.Tests
             }
 
             acl.MaxDownloadPerDay = 9;
-            Assert.True(acl.Update());
+            Assert.True(StandIn.SavesTwiceOnOnePooledConnection(acl.Update));
             Assert.Equal(9, new MadlAcl(acl.ID).MaxDownloadPerDay);
 
             Assert.True(acl.Delete());

@@ -4,6 +4,9 @@ using System.IO;
 using CalvaZa.Globals;
 using SqlServerStandIn;
 
+// SiteInfo.dbConnection is one setting for the whole process, which SavesTwiceOnOnePooledConnection changes.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CalvaZa.Madl.Tests
 {
     /// <summary>
@@ -60,6 +63,24 @@ namespace CalvaZa.Madl.Tests
         public static MadlServer Server(string password)
         {
             return new MadlServer(0) { ServerAlias = "stand-in", ServerName = "127.0.0.1," + Port, Account = Login, Password = password, ValidateMode = 1 };
+        }
+
+        /// <summary>
+        /// Runs save twice with the site database limited to one pooled connection, so a save that
+        /// leaves its connection open makes the second one time out.
+        /// </summary>
+        public static bool SavesTwiceOnOnePooledConnection(Func<bool> save)
+        {
+            string site = SiteInfo.dbConnection;
+            SiteInfo.dbConnection = new SqlConnectionStringBuilder(site) { MaxPoolSize = 1, ConnectTimeout = 1 }.ConnectionString;
+            try
+            {
+                return save() && save();
+            }
+            finally
+            {
+                SiteInfo.dbConnection = site;
+            }
         }
 
         public static string ConnectionString(string database)
