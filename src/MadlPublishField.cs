@@ -73,7 +73,7 @@ namespace CalvaZa.Madl
                 if (pID > 0)
                 {
                     string sSql = "SELECT * FROM MADL_Publish_Field WHERE ID=" + pID.ToString();
-                    SqlDataReader oDataReader = SqlHelper.ExecuteReader(SiteInfo.dbConnection, CommandType.Text, sSql);
+                    using SqlDataReader oDataReader = SqlHelper.ExecuteReader(SiteInfo.dbConnection, CommandType.Text, sSql);
                     // No row for pID leaves every field at its default, including ID = 0, so a
                     // later Update on this object inserts a new row instead of touching the
                     // missing one.
@@ -125,7 +125,7 @@ namespace CalvaZa.Madl
                 }
 
                 sSql = "SELECT * FROM MADL_Publish_Field WHERE ID=" + l_ID.ToString();
-                SqlConnection sqlConn = new SqlConnection(SiteInfo.dbConnection);
+                using SqlConnection sqlConn = new SqlConnection(SiteInfo.dbConnection);
                 sqlConn.Open();
                 SqlCommand sqlCmd = new SqlCommand(sSql);
                 sqlCmd.Connection = sqlConn;

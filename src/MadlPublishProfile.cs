@@ -233,8 +233,8 @@ namespace CalvaZa.Madl
         /// <param name="pID">输出配置信息ID号</param>
         public MadlPublishProfile(int pID)
         {
-            // Failures are only logged. Fields not yet assigned stay at their type defaults, so
-            // the collections and ExtreInfo may be null.
+            // Failures are logged and set ErrorInfo. Fields not yet assigned stay at their type
+            // defaults, so the collections and ExtreInfo may be null.
             try
             {
                 String strSQL = "SELECT * FROM MADL_Publish_Profile WHERE ID="
@@ -360,6 +360,7 @@ namespace CalvaZa.Madl
             }
             catch (Exception ex)
             {
+                l_ErrorInfo = ex.Message;
                 Common.ErrorProcessor.
                     sfWriteErrorLog(ex, "");
             }
@@ -491,6 +492,7 @@ namespace CalvaZa.Madl
             }
             catch (Exception ex)
             {
+                l_ErrorInfo = ex.Message;
                 Common.ErrorProcessor.
                     sfWriteErrorLog(ex, "");
             }
@@ -519,7 +521,7 @@ namespace CalvaZa.Madl
                 }
                 strSQL = "SELECT * FROM MADL_Publish_Profile WHERE ID=" +
                                 Convert.ToString(l_ID);
-                System.Data.SqlClient.SqlConnection conn =
+                using System.Data.SqlClient.SqlConnection conn =
                   new System.Data.SqlClient.SqlConnection(Globals.SiteInfo.dbConnection);
                 conn.Open();
                 System.Data.SqlClient.SqlCommand cmd =

@@ -69,17 +69,17 @@ namespace CalvaZa.Madl
         {
             try
             {
-                // PubPage is not initialised here and stays null unless a row is read.
                 l_ID = 0;
                 l_Title = "";
                 l_Description = "";
+                l_PubPage = "";
                 l_Thumb = null;
                 // pID of zero or less gives a blank template; Update will then insert it.
                 if (pID > 0)
                 {
                     String strSQL = "SELECT * FROM MADL_Publish_Templet WHERE ID="
                                   + Convert.ToString(pID);
-                    System.Data.SqlClient.SqlDataReader rd =
+                    using System.Data.SqlClient.SqlDataReader rd =
                       Common.SqlHelper.ExecuteReader(
                       Globals.SiteInfo.dbConnection,
                       System.Data.CommandType.Text, strSQL);
@@ -127,7 +127,7 @@ namespace CalvaZa.Madl
                 }
                 string strSQL = "SELECT * FROM MADL_Publish_Templet WHERE ID=" +
                                 Convert.ToString(l_ID);
-                System.Data.SqlClient.SqlConnection conn =
+                using System.Data.SqlClient.SqlConnection conn =
                   new System.Data.SqlClient.SqlConnection(Globals.SiteInfo.dbConnection);
                 conn.Open();
                 System.Data.SqlClient.SqlCommand cmd =

@@ -21,7 +21,7 @@ namespace CalvaZa.Madl.Tests
             MadlPublishField loaded = new MadlPublishField(field.ID);
             Assert.Equal((field.ID, 99, "Title", 2, 4), (loaded.ID, loaded.ProfileID, loaded.FieldTitle, loaded.PublishType, loaded.FieldIndex));
             loaded.FieldIndex = 1;
-            Assert.True(loaded.Update());
+            Assert.True(StandIn.SavesTwiceOnOnePooledConnection(loaded.Update));
             Assert.Equal(1, new MadlPublishField(field.ID).FieldIndex);
 
             Assert.True(loaded.Delete());
@@ -42,13 +42,17 @@ namespace CalvaZa.Madl.Tests
             Assert.Equal(thumb, loaded.Thumb);
 
             loaded.Thumb = null;
-            Assert.True(loaded.Update());
+            Assert.True(StandIn.SavesTwiceOnOnePooledConnection(loaded.Update));
             MadlPublishTemplet cleared = new MadlPublishTemplet(templet.ID);
             Assert.Null(cleared.ErrorInfo);
             Assert.Null(cleared.Thumb);
 
             Assert.True(cleared.Delete());
             Assert.Equal(0, new MadlPublishTemplet(templet.ID).ID);
+
+            MadlPublishTemplet plain = new MadlPublishTemplet(0) { Title = "Plain" };
+            Assert.True(plain.Update());
+            Assert.Equal("", new MadlPublishTemplet(plain.ID).PubPage);
         }
 
         static void AddField(int profileId, string title, int type, int index)
@@ -69,7 +73,7 @@ namespace CalvaZa.Madl.Tests
             MadlPublishProfile profile = new MadlPublishProfile { ServerID = StandIn.ServerId, DatabaseCode = "CAT1", TempletID = 3, SortIndex = 2 };
             profile.ExtreInfo[MadlPublishProfile.extreInfo_objFilePath_match] = "^(.*)$";
             profile.ExtreInfo[MadlPublishProfile.extreInfo_objFilePath_replacement] = new string('x', 5000) + "<&>";
-            Assert.True(profile.Update());
+            Assert.True(StandIn.SavesTwiceOnOnePooledConnection(profile.Update));
             Assert.True(profile.ID > 0);
             AddField(profile.ID, "Subject", 0, 2);
             AddField(profile.ID, "Title", 0, 1);
