@@ -79,13 +79,13 @@ namespace CalvaZa.Madl
 					// The remote database name comes from pDbCode with ']' escaped. pID is an int,
 					// so it is safe to concatenate.
 					string queryString="SELECT * FROM ["+ pDbCode.Replace("]","]]") + "].[dbo].[MDLS_Database_CLS_Profile] WHERE SYSID="+pID;
-					SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(myServer.Connection,CommandType.Text,queryString);
+					using SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(myServer.Connection,CommandType.Text,queryString);
 					if(sqlDataReader.Read())
 					{   				
 						l_SYSID=pID;
 						l_CLS_Name=(System.String)sqlDataReader["CLS_Name"];
 						// Strict casts: CLS_Type must be tinyint and CLS_AheadMatch must be bit,
-						// or this throws and only ErrorInfo is set.
+						// or this throws, ErrorInfo is set and SYSID goes back to 0.
 						l_CLS_Type=(System.Byte)sqlDataReader["CLS_Type"];
 						l_CLS_Expression=(System.String)sqlDataReader["CLS_Expression"];
 						l_CLS_AheadMatch=(System.Boolean)sqlDataReader["CLS_AheadMatch"];
@@ -104,6 +104,7 @@ namespace CalvaZa.Madl
 			}
 			catch(System.Exception caught)
 			{
+				l_SYSID=0;
 				l_ErrorInfo=caught.Message;
 				Common.ErrorProcessor.sfWriteErrorLog(caught,"");
 			}

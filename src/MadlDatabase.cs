@@ -122,6 +122,7 @@ namespace CalvaZa.Madl
                 l_TotalSize = 0;
                 l_DbInfo = "";
                 l_Open = false;
+                l_ErrorInfo = "";
 
                 MadlServer oServer = new MadlServer(pServerID);
                 // Both checks are needed: a server that is not found may leave ErrorInfo empty but
@@ -131,7 +132,7 @@ namespace CalvaZa.Madl
                     if (oServer.Validate())
                     {
                         string sSql = "SELECT * FROM CMC_DATABASE WHERE DatabaseCode=" + StrHelper.sfGetSqlString(pDatabaseCode);
-                        SqlDataReader oDataReader = SqlHelper.ExecuteReader(oServer.Connection, CommandType.Text, sSql);
+                        using SqlDataReader oDataReader = SqlHelper.ExecuteReader(oServer.Connection, CommandType.Text, sSql);
                         if (oDataReader.Read() == true)
                         {
                             l_ServerID = pServerID;
@@ -147,7 +148,7 @@ namespace CalvaZa.Madl
                             // A separate connection is opened so ChangeDatabase can switch to the
                             // catalogue database named by pDatabaseCode, while the first reader on
                             // the server's default database is still open.
-                            SqlConnection oCon = new SqlConnection(oServer.Connection);
+                            using SqlConnection oCon = new SqlConnection(oServer.Connection);
                             oCon.Open();
                             oCon.ChangeDatabase(pDatabaseCode);
 

@@ -227,7 +227,7 @@ namespace CalvaZa.Madl
                     // is doubled to stay inside the brackets; e.g. "a]b" becomes [a]]b]. The query
                     // then runs on the server connection without switching databases.
                     string sSql = "SELECT * FROM [" + pDbCode.Replace("]", "]]") + "].[dbo].[MDLS_Database_Structure] WHERE Field=" + StrHelper.sfGetSqlString(pField);
-                    SqlDataReader oDataReader = SqlHelper.ExecuteReader(oServer.Connection, CommandType.Text, sSql);
+                    using SqlDataReader oDataReader = SqlHelper.ExecuteReader(oServer.Connection, CommandType.Text, sSql);
                     if (oDataReader.Read() == true)
                     {
                         // Every column is cast directly, so a DBNull in any of them throws and the
@@ -311,7 +311,7 @@ namespace CalvaZa.Madl
                     // A pID with no matching row sets ErrorInfo and leaves SYSID at 0, which
                     // callers can test in the same way as for a missing field name.
                     string sSql = "SELECT * FROM [" + pDbCode.Replace("]", "]]") + "].[dbo].[MDLS_Database_Structure] WHERE SYSID=" + StrHelper.sfGetSqlString(pID.ToString());
-                    SqlDataReader oDataReader = SqlHelper.ExecuteReader(oServer.Connection, CommandType.Text, sSql);
+                    using SqlDataReader oDataReader = SqlHelper.ExecuteReader(oServer.Connection, CommandType.Text, sSql);
                     if (oDataReader.Read() == true)
                     {
                         l_SYSID = (int)oDataReader["SYSID"];

@@ -152,7 +152,7 @@ namespace CalvaZa.Madl
 				}
 
 				queryString="SELECT * FROM MADL_Regist WHERE ID="+l_ID;
-				SqlConnection myConnection = new SqlConnection(Globals.SiteInfo.dbConnection);
+				using SqlConnection myConnection = new SqlConnection(Globals.SiteInfo.dbConnection);
 				myConnection.Open();
 
 				SqlCommand myCommand = new SqlCommand(queryString);

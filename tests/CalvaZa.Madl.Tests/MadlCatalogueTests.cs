@@ -25,7 +25,7 @@ namespace CalvaZa.Madl.Tests
         public void DatabaseSummaryReadsEntrySizeRecordsAndMetadata()
         {
             MadlDatabase poems = new MadlDatabase(StandIn.ServerId, "CAT1");
-            Assert.Null(poems.ErrorInfo);
+            Assert.Equal("", poems.ErrorInfo);
             Assert.Equal((StandIn.ServerId, "CAT1", "Poems", "literature", "Classical poems", true), (poems.ServerID, poems.DatabaseCode, poems.DatabaseTitle, poems.DatabaseType, poems.DatabaseDescription, poems.Open));
             Assert.Equal((2500001000L, 3), (poems.TotalSize, poems.RecordNumber));
             Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><fields><Title>Poems</Title><Subject>poetry &amp; song</Subject></fields>", poems.DbInfo);

@@ -23,7 +23,7 @@ namespace CalvaZa.Madl.Tests
 
             loaded.ServerAlias = "renamed";
             loaded.ValidateMode = 0;
-            Assert.True(loaded.Update());
+            Assert.True(StandIn.SavesTwiceOnOnePooledConnection(loaded.Update));
             MadlServer changed = new MadlServer(server.ID);
             Assert.Equal(("renamed", 0), (changed.ServerAlias, changed.ValidateMode));
 
