@@ -32,16 +32,14 @@ namespace CalvaZa.Madl
 			try
 			{
 				ASPFILELib.GetFile getFile=new ASPFILELib.GetFileClass();
-				CODECONVERTOLEDBLib.objectClass mydata=new CODECONVERTOLEDBLib.objectClass();
+				CODECONVERTOLEDBLib.objectClass codeConverter=new CODECONVERTOLEDBLib.objectClass();
 				//=------------文件在线查看参数-------------
 				string daprview_document="[TARGET]\r\n";
 				
 
-				string filepathaddr;
 				string view_cmdtype;
 				string txtFileID;
 				
-				filepathaddr=fileUrlPath;
 				view_cmdtype="fht";
 				
 				txtFileID="fht";
@@ -50,19 +48,19 @@ namespace CalvaZa.Madl
 				NMImemflag="Ftp://127.0.0.1/cdmdfile/" + fileName;
 				// Each parameter is written as a length line (x1) and an encoded value line (x2),
 				// in the fixed order A to D.
-				daprview_document = daprview_document + "A1=" + mydata.Getstrlen(filepathaddr) + "\r\n";
-				daprview_document = daprview_document + "A2=" + mydata.EncodeN(filepathaddr,1) + "\r\n";
-				daprview_document = daprview_document + "B1=" + mydata.Getstrlen(view_cmdtype ) + "\r\n";
-				daprview_document = daprview_document + "B2=" + mydata.EncodeN(view_cmdtype ,1) + "\r\n";
-				daprview_document = daprview_document + "C1=" + mydata.Getstrlen(txtFileID ) + "\r\n";
-				daprview_document = daprview_document + "C2=" + mydata.EncodeN(txtFileID ,1) + "\r\n";
-				daprview_document = daprview_document + "D1=" + mydata.Getstrlen(NMImemflag ) + "\r\n";
-				daprview_document = daprview_document + "D2=" + mydata.EncodeN(NMImemflag ,1) + "\r\n";
+				daprview_document = daprview_document + "A1=" + codeConverter.Getstrlen(fileUrlPath) + "\r\n";
+				daprview_document = daprview_document + "A2=" + codeConverter.EncodeN(fileUrlPath,1) + "\r\n";
+				daprview_document = daprview_document + "B1=" + codeConverter.Getstrlen(view_cmdtype ) + "\r\n";
+				daprview_document = daprview_document + "B2=" + codeConverter.EncodeN(view_cmdtype ,1) + "\r\n";
+				daprview_document = daprview_document + "C1=" + codeConverter.Getstrlen(txtFileID ) + "\r\n";
+				daprview_document = daprview_document + "C2=" + codeConverter.EncodeN(txtFileID ,1) + "\r\n";
+				daprview_document = daprview_document + "D1=" + codeConverter.Getstrlen(NMImemflag ) + "\r\n";
+				daprview_document = daprview_document + "D2=" + codeConverter.EncodeN(NMImemflag ,1) + "\r\n";
 
-				string j = getFile.GetDocLinearizedType(fileRealPath);
+				string docType = getFile.GetDocLinearizedType(fileRealPath);
 				// An empty type means the file does not meet the fast-view requirement. In that
 				// case CaaContent stays null, and the page number and DOCTYPE are never added.
-				if (j == "")
+				if (docType == "")
 				{
 					//不符合快速查看的要求
 					l_DocLinearized=false ;
@@ -71,10 +69,10 @@ namespace CalvaZa.Madl
 				{
 					l_DocLinearized=true;
 					daprview_document = daprview_document + "jumpto=" + pageIndex + "\r\n";
-					daprview_document = daprview_document + "DOCTYPE=" + j + "\r\n";
+					daprview_document = daprview_document + "DOCTYPE=" + docType + "\r\n";
                     l_CaaContent=daprview_document;
 				}
-				mydata=null;
+				codeConverter=null;
 				getFile = null;
 			}
 			catch( System.Exception caught)
