@@ -24,13 +24,13 @@ namespace CalvaZa.Madl
 			{
 				// Validate opens a connection just to test it. Each instance therefore costs one
 				// extra connection before the query runs.
-				MadlServer myMatchServer=new MadlServer(pServerID);
-				if(myMatchServer.Validate())
+				MadlServer myServer=new MadlServer(pServerID);
+				if(myServer.Validate())
 				{		
 					//获取指定记录指定选项值对应的链接信息
 					string queryString="SELECT Value FROM ["+ pDbCode.Replace("]","]]") + "].[dbo].[MDLS_MultiValue_"+pFieldIndex+"] WHERE MID="
 						+pSysID;
-					System.Data.SqlClient.SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(myMatchServer.Connection,System.Data.CommandType.Text,queryString);
+					System.Data.SqlClient.SqlDataReader sqlDataReader= Common.SqlHelper.ExecuteReader(myServer.Connection,System.Data.CommandType.Text,queryString);
 					while(sqlDataReader.Read())
 					{
 						// Each value is URL-encoded for the href and HTML-encoded for the link
