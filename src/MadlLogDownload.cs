@@ -180,9 +180,9 @@ namespace CalvaZa.Madl
                 conn.Open();
                 // This condition is never true, so the query loads only the schema and the command
                 // builder can derive the INSERT.
-                String strSQl = "SELECT * FROM MADL_Log_Download WHERE 1<>1";
+                String strSQL = "SELECT * FROM MADL_Log_Download WHERE 1<>1";
                 System.Data.SqlClient.SqlCommand cmd =
-                  new System.Data.SqlClient.SqlCommand(strSQl, conn);
+                  new System.Data.SqlClient.SqlCommand(strSQL, conn);
                 System.Data.SqlClient.SqlDataAdapter da =
                 new System.Data.SqlClient.SqlDataAdapter(cmd);
                 System.Data.SqlClient.SqlCommandBuilder cb =

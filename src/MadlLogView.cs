@@ -191,9 +191,9 @@ namespace CalvaZa.Madl
                 // This condition is never true, so the query returns the table schema with no
                 // rows. That gives the adapter a typed empty table, and the command builder can
                 // derive the INSERT from it.
-                String strSQl = "SELECT * FROM MADL_Log_View WHERE 1<>1";
+                String strSQL = "SELECT * FROM MADL_Log_View WHERE 1<>1";
                 System.Data.SqlClient.SqlCommand cmd =
-                  new System.Data.SqlClient.SqlCommand(strSQl, conn);
+                  new System.Data.SqlClient.SqlCommand(strSQL, conn);
                 System.Data.SqlClient.SqlDataAdapter da =
                 new System.Data.SqlClient.SqlDataAdapter(cmd);
                 System.Data.SqlClient.SqlCommandBuilder cb =

@@ -115,12 +115,12 @@ namespace CalvaZa.Madl
                 // value. The shared update path below then writes every column.
                 if (l_ID == 0)
                 {
-                    String strSQl = "INSERT INTO MADL_Publish_Templet(Title) VALUES(" +
+                    String strInsertSQL = "INSERT INTO MADL_Publish_Templet(Title) VALUES(" +
                                     Common.StrHelper.sfGetSqlString(l_Title) + ")" +
                                      "; SELECT CAST(@@IDENTITY AS int)";
                     System.Data.SqlClient.SqlDataReader rd_ =
                     Common.SqlHelper.ExecuteReader(Globals.SiteInfo.dbConnection,
-                      System.Data.CommandType.Text, strSQl);
+                      System.Data.CommandType.Text, strInsertSQL);
                     rd_.Read();
                     l_ID = (int)rd_[0];
                     rd_.Close();
